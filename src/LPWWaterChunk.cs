@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Declares no members, so adding it gives an object no behaviour.
+/// </summary>
+public class LPWWaterChunk : MonoBehaviour {
+}
