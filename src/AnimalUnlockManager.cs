@@ -45,8 +45,7 @@ public class AnimalUnlockManager : MonoBehaviour {
 
 			RefreshCurrentValue();
 			RefreshUnlock();
-			// Sums the stored counts once at construction; AddNumSaved leaves this total
-			// unchanged.
+			// Sums the stored counts at construction; AddNumSaved adds to this total.
 			AnimalUnlockManager.instance.totalAnimalsSaved += RefreshNumSaved();
 		}
 
@@ -63,6 +62,7 @@ public class AnimalUnlockManager : MonoBehaviour {
 		public void AddNumSaved(int amt){
 			// update the total number of animals saved on the unlockable object
 			numSaved += amt;
+			AnimalUnlockManager.instance.totalAnimalsSaved += amt;
 
 			// save
 			PlayerPrefs.SetInt(id + "_saved", numSaved);
@@ -165,16 +165,20 @@ public class AnimalUnlockManager : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Both lists are filled once here, in the same order; CheckNewUnlock does not add to them.
+	/// Both lists are filled here, in the same order; CheckNewUnlock adds each animal it unlocks.
 	/// </summary>
 	private void LoadUnlockedAnimals(){
 		foreach (Unlockable un in unlockableAnimals){
 			if (un.isUnlocked){
-				GameObject prefab = Resources.Load<GameObject>("Animals/" + un.id);
-				unlockedAnimalModels.Add(prefab);
-				unlockedAnimals.Add(un);
+				AddUnlockedAnimal(un);
 			}
 		}
+	}
+
+	private void AddUnlockedAnimal(Unlockable un){
+		GameObject prefab = Resources.Load<GameObject>("Animals/" + un.id);
+		unlockedAnimalModels.Add(prefab);
+		unlockedAnimals.Add(un);
 	}
 
 	public Unlockable CheckNewUnlock(){
@@ -182,6 +186,9 @@ public class AnimalUnlockManager : MonoBehaviour {
 		// so any change they have is reported by a later call.
 		foreach (Unlockable un in unlockableAnimals){
 			if (un.CheckNewUnlock()){
+				if (un.isUnlocked){
+					AddUnlockedAnimal(un);
+				}
 				return un;
 			}
 		}

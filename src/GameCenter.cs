@@ -9,6 +9,7 @@ public class GameCenter : MonoBehaviour {
 
 	// Use this for initialization
 	void Start () {
+		Social.localUser.Authenticate(ProcessAuthentication);
 	}
 
 
