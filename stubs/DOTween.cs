@@ -53,7 +53,7 @@ namespace DG.Tweening {
 			}
 			elapsed += dt;
 			float k = duration > 0 ? Mathf.Min(1, elapsed/duration) : 1;
-			apply?.Invoke(ease == Ease.Linear ? k : k*(2 - k));
+			apply(ease == Ease.Linear ? k : k*(2 - k));
 			onUpdate?.Invoke();
 			if(k < 1)
 				return false;
@@ -143,10 +143,10 @@ namespace DG.Tweening {
 			return Add(new Tween{ target = target, duration = duration, begin = () => from = getter(), apply = k => setter(lerp(from, endValue, k)) });
 		}
 
-		/// <summary>Goes out from the value at its start by offset(k) and back.</summary>
+		/// <summary>Goes out from the value at its start by offset(k), which is back to zero at the end.</summary>
 		internal static Tween Around(Transform t, Func<Vector3> getter, Action<Vector3> setter, float duration, Func<float, Vector3> offset){
 			Vector3 from = default;
-			return Add(new Tween{ target = t, duration = duration, ease = Ease.Linear, begin = () => from = getter(), apply = k => setter(from + (k < 1 ? offset(k) : Vector3.zero)) });
+			return Add(new Tween{ target = t, duration = duration, ease = Ease.Linear, begin = () => from = getter(), apply = k => setter(from + offset(k)) });
 		}
 
 		internal static int Kill(Object target){
