@@ -76,6 +76,12 @@ public static class Host {
 		Input.touches = new Touch[0];
 	}
 
+	/// <summary>The cars on that road, parked ones too.</summary>
+	public static Transform[] Cars(Road road){
+		float start = road.transform.position.z;
+		return Object.FindObjectsOfType<Collider>().Where(c => c.tag == "Obstacle" && c.transform.position.z > start && c.transform.position.z < start + road.length).Select(c => c.transform).ToArray();
+	}
+
 	/// <summary>Each active text, button and bar; the cars near the path on the road ahead; the camera.</summary>
 	public static string Show(){
 		StringBuilder s = new StringBuilder("-- screen --\n");
@@ -92,13 +98,8 @@ public static class Host {
 				s.AppendLine("[" + b.name + "]" + (u.interactable ? "" : " (disabled)"));
 		}
 		GameController gc = GameController.instance;
-		if(gc != null && gc.roads.Count > 0){
-			Road road = gc.roads[0];
-			float start = road.transform.position.z;
-			s.AppendLine("Cars: " + string.Join(" ", Object.FindObjectsOfType<Collider>()
-				.Where(c => c.tag == "Obstacle" && c.transform.position.z > start && c.transform.position.z < start + road.length && Mathf.Abs(c.transform.position.x) < 4)
-				.Select(c => c.transform.position.x.ToString("0.0", CultureInfo.InvariantCulture))));
-		}
+		if(gc != null && gc.roads.Count > 0)
+			s.AppendLine("Cars: " + string.Join(" ", Cars(gc.roads[0]).Where(c => Mathf.Abs(c.position.x) < 4).Select(c => c.position.x.ToString("0.0", CultureInfo.InvariantCulture))));
 		if(gc != null)
 			s.AppendLine("Camera: " + gc.cam.position);
 		return s.ToString();

@@ -89,12 +89,12 @@ static class Play {
 	// No moving car comes within 1.5 of the path while a line of up to seven, running at 5, crosses its lane.
 	static bool Clear(Road road){
 		float start = road.transform.position.z;
-		Transform[] cars = Object.FindObjectsOfType<Collider>().Where(c => c.tag == "Obstacle").Select(c => c.transform).ToArray();
+		Transform[] cars = Host.Cars(road);
 		Dictionary<Transform, float> before = cars.ToDictionary(c => c, c => c.position.x);
 		Do("wait 0.01");
 		foreach(Transform car in cars.Where(c => c != null)){
 			float x = car.position.x, v = (x - before[car])*60, z = car.position.z - start;
-			if(v == 0 || z < 0 || z > road.length)
+			if(v == 0)
 				continue;
 			float t1 = (-1.5f - x)/v, t2 = (1.5f - x)/v;
 			float from = (z - 0.75f)/5f - 0.1f, to = 0.15f*6 + (z + 0.75f)/5f + 0.15f;
