@@ -77,7 +77,7 @@ public class AnimalUnlockManager : MonoBehaviour {
 					currentValue = 0;
 					break;
 			}
-			return targetValue;
+			return currentValue;
 		}
 
 		public bool CheckNewUnlock(){

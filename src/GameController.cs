@@ -550,6 +550,7 @@ public class GameController : MonoBehaviour
 
         reviveTimer=5;
 
+        numAnimalsInFarmBeforeGameOver=numAnimalsInFarm;
         numAnimalsInFarm=0;
 
         Social.ReportScore((long)scoreBeforeGameOver, "animalrescue.bestscore", ReportScoreCallback);
@@ -577,6 +578,9 @@ public class GameController : MonoBehaviour
     }
 
     public void NearMiss(){
+        if(isGameOver){
+            return;
+        }
         string s = LocalizationManager.instance.GetLocalizedValue("near_miss");
         InitText(s+"\n+"+10*levelNumber,-200);
         score+=10*levelNumber;
@@ -630,6 +634,7 @@ public class GameController : MonoBehaviour
     int numBallsInRow;
     int scoreBeforeGameOver;
     int stagesCompleteBeforeGameOver;
+    int numAnimalsInFarmBeforeGameOver;
     Sequence feverButtonSeq, doubleStarsSeq, upgradeButtonSeq;
 
     public bool IsFeverOn(){
@@ -995,6 +1000,7 @@ public class GameController : MonoBehaviour
 
             score = scoreBeforeGameOver;
             stagesCompleted = stagesCompleteBeforeGameOver;
+            numAnimalsInFarm = numAnimalsInFarmBeforeGameOver;
 
             scoreText.gameObject.SetActive(true);
 

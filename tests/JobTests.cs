@@ -54,6 +54,18 @@ public class JobTests {
 		string screen = Play.Cross();
 		Assert.Contains("Near miss!\n+10", Play.Seen.ToString());
 		Assert.Equal("55", Play.Shown(screen, "Score"));
+		// The animal ahead of one that a car hits passes close by a car after the game is over: no points.
+		Play.Ready();
+		Road road = GameController.instance.roads[0];
+		road.ClearSpawned();
+		Object.Instantiate(road.carPrefab, road.transform.position + new Vector3(1f, 0, road.laneStart + road.laneWidth*1.5f), Quaternion.identity);
+		Play.Do("hold 0.2");
+		while(Object.FindObjectsOfType<Ball>().Max(b => b.transform.position.z < road.length ? b.transform.position.z : 0) < 2.65f)
+			Play.Do("wait 0.01");
+		Play.Park(0);
+		Play.Do("wait 2");
+		Play.Do("click Retry");
+		Assert.Equal("0", Play.Shown(Play.Do("wait 0.1"), "Score"));
 	}
 
 	[Fact]
