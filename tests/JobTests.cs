@@ -58,7 +58,7 @@ public class JobTests {
 		Play.Ready();
 		Road road = GameController.instance.roads[0];
 		road.ClearSpawned();
-		Object.Instantiate(road.carPrefab, road.transform.position + new Vector3(1f, 0, road.laneStart + road.laneWidth*1.5f), Quaternion.identity);
+		Play.Park(1f, 1);
 		Play.Do("hold 0.2");
 		while(Object.FindObjectsOfType<Ball>().Max(b => b.transform.position.z < road.length ? b.transform.position.z : 0) < 2.65f)
 			Play.Do("wait 0.01");

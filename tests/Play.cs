@@ -50,10 +50,10 @@ static class Play {
 	/// <summary>The value shown on the line "name: value".</summary>
 	public static string Shown(string screen, string name) => screen.Split('\n').Last(l => l.StartsWith(name + ": ")).Substring(name.Length + 2);
 
-	/// <summary>Places a car that stands still on the first lane of the road ahead, x from the path.</summary>
-	public static GameObject Park(float x){
+	/// <summary>Places a car that stands still on a lane (the first by default) of the road ahead, x from the path.</summary>
+	public static GameObject Park(float x, int lane = 0){
 		Road road = GameController.instance.roads[0];
-		return Object.Instantiate(road.carPrefab, road.transform.position + new Vector3(x, 0, road.laneStart + road.laneWidth/2), Quaternion.identity);
+		return Object.Instantiate(road.carPrefab, road.transform.position + new Vector3(x, 0, road.laneStart + (lane + 0.5f)*road.laneWidth), Quaternion.identity);
 	}
 
 	/// <summary>Parks a car in the path and sends the next animal into it.</summary>
