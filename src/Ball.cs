@@ -13,9 +13,9 @@ public class Ball : MonoBehaviour {
 	void Start () {
 		rb = GetComponent<Rigidbody>();
 
-		shadow = (GameObject)Instantiate(shadowPrefab);
+		shadow = Instantiate(shadowPrefab);
 
-		GameObject dust = (GameObject)Instantiate(dustPrefab, transform.position, Quaternion.identity);
+		GameObject dust = Instantiate(dustPrefab, transform.position, Quaternion.identity);
 		dust.transform.SetParent(transform);
 		dust.transform.localScale = Vector3.one;
 		dust.transform.localPosition = new Vector3(0f, 0.12f, -0.25f);

@@ -29,7 +29,7 @@ public class FarmUpgradeOptions : MonoBehaviour {
 
 	public void LoadOptions(){
 		for(int i=0; i<prefabs.Count; i++){
-			GameObject obj = Instantiate(GetPrefab(i)) as GameObject;
+			GameObject obj = Instantiate(GetPrefab(i));
 			obj.transform.parent = transform;
 			obj.transform.localPosition = Vector3.zero;
 
@@ -40,7 +40,7 @@ public class FarmUpgradeOptions : MonoBehaviour {
 	}
 
 	public void LoadOption(int idx){
-		GameObject obj = Instantiate(GetPrefab(idx)) as GameObject;
+		GameObject obj = Instantiate(GetPrefab(idx));
 		obj.transform.parent = transform;
 		obj.transform.localPosition = Vector3.zero;
 	}

@@ -62,7 +62,7 @@ public class FarmUpgradeSelectionManager : MonoBehaviour {
 
 		int num = upgradeOptions.GetNumOptions();
 		for(int i=0; i<num; i++){
-			GameObject button = Instantiate(optionButtonPrefab) as GameObject;
+			GameObject button = Instantiate(optionButtonPrefab);
 			int idx = i;
 			button.transform.parent = popup.transform;
 

@@ -323,7 +323,7 @@ public class GameController : MonoBehaviour
         int numSegs = GetNumSegs(levelNumber);
         float widthMultiplier = 128f/(numSegs*40);
         progressOverlay.sizeDelta = new Vector2(40*numSegs,progressOverlay.sizeDelta.y);
-        progressOverlay.GetComponent<RectTransform>().localScale = new Vector2(widthMultiplier,progressOverlay.localScale.y);
+        progressOverlay.localScale = new Vector2(widthMultiplier,progressOverlay.localScale.y);
 
         currLvlText.text = LocalizationManager.instance.GetLocalizedValueReplace("level","#",levelNumber.ToString());
         nextLvlText.text = (levelNumber+1).ToString();
@@ -526,7 +526,7 @@ public class GameController : MonoBehaviour
         Invoke("ShowGameOverPopup",0.5f);
         bestText.gameObject.SetActive(false);
         
-        VoodooSauce.OnGameFinished(false,(float)score);
+        VoodooSauce.OnGameFinished(false,score);
         scoreBeforeGameOver=score;
         stagesCompleteBeforeGameOver=stagesCompleted;
 
@@ -553,7 +553,7 @@ public class GameController : MonoBehaviour
         numAnimalsInFarmBeforeGameOver=numAnimalsInFarm;
         numAnimalsInFarm=0;
 
-        Social.ReportScore((long)scoreBeforeGameOver, "animalrescue.bestscore", ReportScoreCallback);
+        Social.ReportScore(scoreBeforeGameOver, "animalrescue.bestscore", ReportScoreCallback);
 
         if(hasSounds && SettingsController.soundOn){
             gameOverSound.Play();
@@ -744,7 +744,7 @@ public class GameController : MonoBehaviour
                 numAnimalsInFarm=0;
             }
         }
-        VoodooSauce.OnGameFinished(true,(float)score);
+        VoodooSauce.OnGameFinished(true,score);
         
         CameraPan.instance.EnablePan();
         farmPregameUI.SetActive(true);
