@@ -85,8 +85,7 @@ public class AnimalUnlockManager : MonoBehaviour {
 			RefreshCurrentValue();
 			RefreshUnlock();
 			// True when the state flipped either way, not only on a new unlock.
-			bool changed = (!wasUnlocked == this.isUnlocked);
-			return changed;
+			return !wasUnlocked == this.isUnlocked;
 		}
 
 		public void RefreshUnlock(){

@@ -127,7 +127,7 @@ public class FarmUpgradeSelectionManager : MonoBehaviour {
 
 		if(currentOptions != null){
 			popup.SetActive(true);
-			this.Setup(GetCurrentUpgradeOptions());
+			Setup(currentOptions);
 
 			upgradeOptions.SetOption(0);
 

@@ -245,7 +245,7 @@ public class GameController : MonoBehaviour
     public void GoToFarm(){
         startCamZ = cam.transform.position.z;
 
-        float tempTarget = instance.targets[instance.targets.Count-1];
+        float tempTarget = targets[targets.Count-1];
         menuUI.SetActive(false);
         CameraPan.instance.transform.DOMove(new Vector3(cameraOffset.x+1,cameraOffset.y,tempTarget-cameraOffset.z),1f).OnComplete(()=>{
             CameraPan.instance.EnablePan();
@@ -346,8 +346,7 @@ public class GameController : MonoBehaviour
 
         VoodooSauce.OnGameStarted();
         if (startAtFarm){
-            float tempTarget;
-            tempTarget = instance.targets[instance.targets.Count-1];
+            float tempTarget = targets[targets.Count-1];
             if(ABTestManager.TestingCameraBehind){
                 CameraPan.instance.transform.position = new Vector3(cameraOffset.x,cameraOffset.y,tempTarget-cameraOffset.z);
             }
@@ -484,7 +483,7 @@ public class GameController : MonoBehaviour
 
         text.DOColor(Color.clear,0.3f).SetDelay(0.7f);
       
-        textPopup.GetComponent<Text>().text = s;
+        text.text = s;
     }
 
     void AddAnimalsToFarm(int n){
@@ -813,7 +812,6 @@ public class GameController : MonoBehaviour
     {
         GameObject a = balls[ballIdx];
         int bIdx = ballIdx;
-        int levelNumber = this.levelNumber;
 
 
         lastRoad = roads[0];
@@ -880,7 +878,6 @@ public class GameController : MonoBehaviour
             else{
                 camOffset=cameraOffset.z;
             }
-            Vector3 targetPosition = new Vector3(cam.position.x,cam.position.y,targets[0]-camOffset);
             float camMoveTime = (balls.Count*0.12f);
             if(targets.Count==1){
                 camMoveTime = 0.5f;
@@ -986,8 +983,7 @@ public class GameController : MonoBehaviour
             }
             roads[0].ClearSpawned();
 
-            Vector3 position = new Vector3(cam.position.x,cam.position.y,lastTargetZ-camOffset);
-            cam.position = position;
+            cam.position = new Vector3(cam.position.x,cam.position.y,lastTargetZ-camOffset);
 
             ballIdx=numBallsAcross;
 
