@@ -5,10 +5,10 @@ public class FarmUpgradeGroup : MonoBehaviour {
 	public List<FarmUpgrade> upgrades = new List<FarmUpgrade>();
 
 	void Awake(){
-		FarmUpgrade[] allU = GetComponentsInChildren<FarmUpgrade>();
+		FarmUpgrade[] childUpgrades = GetComponentsInChildren<FarmUpgrade>();
 
-		for(int i=0; i<allU.Length; i++){
-			upgrades.Add(allU[i]);
+		for(int i=0; i<childUpgrades.Length; i++){
+			upgrades.Add(childUpgrades[i]);
 		}
 	}
 	

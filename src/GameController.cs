@@ -969,14 +969,14 @@ public class GameController : MonoBehaviour
     public void ReviveRVCallback(bool completedRV){
         if(completedRV)
         {
-            float additionalIdxs = 0;
+            float additionalOffset = 0;
             if(lastWasCage){
-                additionalIdxs= animalGap;
+                additionalOffset= animalGap;
             }
 
             for(int i=numBallsAcross;i<balls.Count;i++){
                 balls[i].transform.DOKill();
-                balls[i].transform.position = new Vector3(0,balls[i].transform.position.y,lastTargetZ-(i-numBallsAcross)*animalGap+additionalIdxs);
+                balls[i].transform.position = new Vector3(0,balls[i].transform.position.y,lastTargetZ-(i-numBallsAcross)*animalGap+additionalOffset);
                 balls[i].GetComponent<Animator>().SetTrigger("Idle");
                 balls[i].transform.eulerAngles = Vector3.zero;
                 balls[i].GetComponent<Ball>().Revive();
