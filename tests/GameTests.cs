@@ -3,9 +3,9 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>One test a job of the game, played from the start as the example plays it.</summary>
-public class JobTests {
-	public JobTests(){
+/// <summary>One test for each thing the game does, played from the start as the example plays it.</summary>
+public class GameTests {
+	public GameTests(){
 		PlayerPrefs.UseFile(null);
 		PlayerPrefs.DeleteAll();
 	}
